@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -14,6 +15,7 @@ using MegaCrit.Sts2.Core.Models.Characters;
 using MegaCrit.Sts2.Core.Nodes;
 using MegaCrit.Sts2.Core.Nodes.Combat;
 using MegaCrit.Sts2.Core.Nodes.RestSite;
+using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Nodes.Screens.CharacterSelect;
 using MegaCrit.Sts2.Core.Nodes.Screens.MainMenu;
 using MegaCrit.Sts2.Core.Modding;
@@ -104,6 +106,151 @@ internal static class CreatureDeathPatch
     }
 }
 
+// ---- Battle-wear driver ----------------------------------------------------
+// One 10 Hz tick wears every tracked player node: the lower its HP, the later
+// the stage of its skin. Stage files are looked up once per set and stage.
+
+/// <summary>A skin's stage files: <c>res://{PathBase}/{Prefix}{n}.tres</c>.</summary>
+internal sealed class WearSet
+{
+    public required string PathBase;
+    public required string Prefix;
+    public required int PageW;
+    public required int PageH;
+    /// <summary>Stage 1: the skin's own data, captured once and never overwritten.</summary>
+    public Resource? Pristine;
+    // A failed load is kept as null too, so a 10–20 Hz caller logs it once.
+    internal readonly Dictionary<int, Resource?> Loaded = new();
+}
+
+/// <summary>A MegaSprite over a node, with the Variant it wraps disposed at the end of the using.</summary>
+internal sealed class MegaScope : IDisposable
+{
+    private readonly Variant _variant;
+    private readonly MegaSprite _sprite;
+
+    public MegaScope(Node node)
+    {
+        _variant = node;
+        _sprite = new MegaSprite(_variant);
+    }
+
+    public static explicit operator MegaSprite(MegaScope scope) => scope._sprite;
+
+    public void Dispose() => _variant.Dispose();
+}
+
+/// <summary>Swaps each player's skin to the wear stage its HP calls for.</summary>
+internal static class BattleWear
+{
+    private sealed class NodeWear
+    {
+        public int Stage = 1;          // the node starts on its own skin
+        public bool Dead;
+    }
+
+    internal static readonly List<NRestSiteCharacter> RestChars = new();
+
+    private static readonly ConditionalWeakTable<Node, NodeWear> Worn = new();
+
+    // Battle sets share the page sizes and stage counts of the character-select profiles; only
+    // the file prefix differs.
+    private static readonly Dictionary<string, (WearSet Set, int Stages)> BattleSets =
+        new[] { CharSelectCore.Regent, CharSelectCore.Defect }.ToDictionary(
+            p => p.Name,
+            p => (new WearSet { PathBase = p.Set.PathBase, Prefix = "stage", PageW = p.PageW, PageH = p.PageH }, p.MaxStage),
+            StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Stage data of <paramref name="set"/>, loaded once; null when missing or of another page size.</summary>
+    internal static Resource? GetStageData(WearSet set, int stage, string who)
+    {
+        if (set.Loaded.TryGetValue(stage, out var cached)) return cached;
+        var path = $"res://{set.PathBase}/{set.Prefix}{stage}.tres";
+        Resource? data = null;
+        try
+        {
+            data = ResourceLoader.Load(path);
+            if (data == null)
+                ModEntry.Log.Error($"{who}: stage {stage} data not found at {path}.");
+            else if (CharSelectCore.PageSizeOf(data) != (set.PageW, set.PageH))
+            {
+                ModEntry.Log.Error($"{who}: {path} atlas page is not {set.PageW}x{set.PageH}, ignored.");
+                data = null;
+            }
+        }
+        catch (Exception e)
+        {
+            ModEntry.Log.Error($"{who}: loading {path} failed: {e.Message}");
+        }
+        set.Loaded[stage] = data;
+        return data;
+    }
+
+    /// <summary>Whether the character's wear files are in the game's resources (patch time).</summary>
+    internal static bool OwnsCharacter(string id) =>
+        BattleSets.TryGetValue(id, out var b)
+        && ResourceLoader.Exists($"res://{b.Set.PathBase}/{b.Set.Prefix}2.tres");
+
+    internal static string DescribeSkins()
+    {
+        var owned = BattleSets.Where(kv => OwnsCharacter(kv.Key))
+            .Select(kv => $"{kv.Key} ({kv.Value.Stages} stages)").ToList();
+        return owned.Count == 0 ? "none" : string.Join(", ", owned);
+    }
+
+    internal static void OnCreatureDeath(NCreature node) => Worn.GetOrCreateValue(node).Dead = true;
+
+    /// <summary>Wear timer callback.</summary>
+    internal static void Tick()
+    {
+        try
+        {
+            RestChars.RemoveAll(n => !GodotObject.IsInstanceValid(n));
+            foreach (var rest in RestChars) Wear(rest, rest.Player?.Creature);
+            if (!CombatManager.Instance.IsInProgress || NCombatRoom.Instance is not { } room) return;
+            foreach (var node in room.CreatureNodes)
+                if (node.Entity is { IsPlayer: true } creature) Wear(node, creature);
+        }
+        catch (Exception e)
+        {
+            ModEntry.Log.Error($"wear tick failed: {e}");
+        }
+    }
+
+    private static void Wear(Node node, Creature? creature)
+    {
+        try
+        {
+            var state = Worn.GetOrCreateValue(node);
+            // A dying node is left alone, so its death animation is not cut by a swap.
+            if (state.Dead || creature?.Player is not { } player || creature.MaxHp <= 0) return;
+            if (!BattleSets.TryGetValue(player.Character.Id.Entry, out var b)) return;
+            var spine = CharSelectCore.ResolveSpine(node);
+            if (spine?.Get("skeleton_data_res").AsGodotObject() is not Resource data) return;
+            // Another skin of this character has other atlas pages, and is not ours to wear.
+            if (CharSelectCore.PageSizeOf(data) != (b.Set.PageW, b.Set.PageH)) return;
+            b.Set.Pristine ??= data;
+            int stage = Math.Clamp(1 + (creature.MaxHp - creature.CurrentHp) * b.Stages / creature.MaxHp, 1, b.Stages);
+            if (stage == state.Stage) return;
+            var who = $"battle/{player.Character.Id.Entry}";
+            var target = stage == 1 ? b.Set.Pristine : GetStageData(b.Set, stage, who);
+            if (target == null) return;
+            using var s = new MegaScope(spine);
+            var access = new SpineAnimationAccess((MegaSprite)s);
+            // Setting new skeleton data drops the playing animation, so it is started again.
+            var anim = access.GetCurrentTrack(0)?.GetAnimation().GetName();
+            spine.Set("skeleton_data_res", target);
+            if (anim != null) access.SetAnimation(anim, true, 0);
+            state.Stage = stage;
+            ModEntry.Log.Info($"{who}: stage {stage}/{b.Stages} at {creature.CurrentHp}/{creature.MaxHp} HP.");
+        }
+        catch (Exception e)
+        {
+            ModEntry.Log.Error($"wear failed for {node.Name}: {e}");
+        }
+    }
+}
+
 // ---- Character-select character toggle (Regent + Defect) -------------------
 // Click the bg character → step the displayed skin; click the body-part Touch
 // areas → play that part's interaction animation.
@@ -182,7 +329,7 @@ internal static class CharSelectCore
     }
 
     /// <summary>First SpineSprite-classed node under root (depth-first).</summary>
-    private static Node? ResolveSpine(Node root)
+    internal static Node? ResolveSpine(Node root)
     {
         foreach (var child in root.GetChildren())
         {
@@ -193,7 +340,7 @@ internal static class CharSelectCore
         return null;
     }
 
-    private static (int W, int H)? PageSizeOf(Resource skeletonData)
+    internal static (int W, int H)? PageSizeOf(Resource skeletonData)
     {
         var atlas = skeletonData.Get("atlas_res").AsGodotObject() as Resource;
         if (atlas == null) return null;
