@@ -1,0 +1,149 @@
+// The game's part, which can't run here: loads BattleWear as the game's mod loader does, then
+// builds a run, a combat, a rest site and the character-select screens on the stand-in engine,
+// firing the timers and clicking the mouse. What the mod logs is the output; "> " lines are ours.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using Godot;
+using Mesugaki.Core;
+using MegaCrit.Sts2.Core.Bindings.MegaSpine;
+using MegaCrit.Sts2.Core.Combat;
+using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.Entities.Players;
+using MegaCrit.Sts2.Core.Modding;
+using MegaCrit.Sts2.Core.Models.Characters;
+using MegaCrit.Sts2.Core.Nodes;
+using MegaCrit.Sts2.Core.Nodes.Combat;
+using MegaCrit.Sts2.Core.Nodes.RestSite;
+using MegaCrit.Sts2.Core.Nodes.Rooms;
+using MegaCrit.Sts2.Core.Nodes.Screens.CharacterSelect;
+
+public static class Example
+{
+    public static void Main()
+    {
+        LoadMod();
+        var tree = new SceneTree();
+        var run = new NRun();
+        tree.Root.AddChild(run);
+        var wearTimer = run.GlobalUi!.GetNodeOrNull("BattleWearTimer")!;
+
+        // Combat: a regent with 80 max HP beside an enemy.
+        CombatManager.Instance.IsInProgress = true;
+        var regent = new Player(new Regent(), 80);
+        var hero = new NCreature { Name = "Regent", Entity = regent.Creature };
+        var heroSpine = Spine(Skin(4096, 4096), "Idle");
+        hero.AddChild(heroSpine);
+        var room = new NCombatRoom();
+        room.AddChild(hero);
+        room.AddChild(new NCreature { Name = "Enemy", Entity = new Creature { MaxHp = 40, CurrentHp = 40 } });
+        run.AddChild(room);
+        foreach (var hp in new[] { 80, 50, 20 })
+        {
+            regent.Creature.CurrentHp = hp;
+            wearTimer.EmitSignal(Timer.SignalName.Timeout);
+            Console.WriteLine($"> combat, HP {hp}/80: {Shown(heroSpine)}, playing {Anim(heroSpine)}");
+        }
+        hero.StartDeathAnim(true);
+        regent.Creature.CurrentHp = 80;
+        wearTimer.EmitSignal(Timer.SignalName.Timeout);
+        Console.WriteLine($"> dying, HP 80/80: {Shown(heroSpine)}");
+
+        // Rest site: a defect at 10 of 70 HP.
+        var defect = new Player(new Defect(), 70) { Creature = { CurrentHp = 10 } };
+        var rester = new NRestSiteCharacter { Player = defect };
+        var resterSpine = Spine(Skin(2563, 1203), "idle");
+        rester.AddChild(resterSpine);
+        run.AddChild(rester);
+        wearTimer.EmitSignal(Timer.SignalName.Timeout);
+        Console.WriteLine($"> rest site, HP 10/70: {Shown(resterSpine)}");
+
+        // Regent character select: three touch boxes, each with the skin's own handler.
+        var bg = new NRegentCharacterSelectBg { Size = new(1920, 1080) };
+        var bgSpine = Spine(Skin(4096, 4096), "Idle");
+        bg.AddChild(bgSpine);
+        for (int i = 1; i <= 3; i++)
+        {
+            var box = new Control { Name = $"Touch_Box_0{i}", Position = new(200 * i, 100), Size = new(100, 100) };
+            box.Connect(Control.SignalName.GuiInput, Callable.From(() => Console.WriteLine("> skin touch handler ran")));
+            bg.AddChild(box);
+        }
+        tree.Root.AddChild(bg);
+        var left = Enumerable.Range(1, 3).Sum(i => bg.GetNodeOrNull($"Touch_Box_0{i}")!.GetSignalConnectionList(Control.SignalName.GuiInput).Count);
+        Console.WriteLine($"> regent select: {left} skin handler(s) left");
+        foreach (var at in new Vector2[] { new(1000, 800), new(1000, 800), new(1000, 800), new(250, 150) })
+        {
+            Click(bg, at);
+            Console.WriteLine($"> click at {at}: {Shown(bgSpine)}, playing {Anim(bgSpine)}");
+        }
+
+        // Defect character select.
+        var screen = new NCharacterSelectScreen { _bgContainer = new Control() };
+        screen.AddChild(screen._bgContainer);
+        var defectBg = new Control { Name = "DEFECT_bg", Size = new(1920, 1080) };
+        var defectSpine = Spine(Skin(2563, 1203), "animation");
+        defectBg.AddChild(defectSpine);
+        screen._bgContainer.AddChild(defectBg);
+        tree.Root.AddChild(screen);
+        screen.SelectCharacter(new NCharacterSelectButton(), new Defect());
+        Click(defectBg, new(1000, 800));
+        Console.WriteLine($"> defect select, one click: {Shown(defectSpine)}, playing {Anim(defectSpine)}");
+
+        GlobalTouchHook.OnTouch();
+        GlobalTouchHook.OnTouchLambda();
+        Console.WriteLine($"> Mesugaki touch hook called twice, touches counted: {GlobalTouchHook.Touches}");
+    }
+
+    /// <summary>Registers the stage files as blank placeholders (the art is not in the repository),
+    /// loads the other skin mod, then reads the manifest and initializes the mod as the game does.</summary>
+    public static void LoadMod()
+    {
+        foreach (var file in new[] { "stage2", "stage3", "cs_stage2", "cs_stage3" })
+            Skin(4096, 4096).TakeOverPath($"res://battlewear/regent/{file}.tres");
+        foreach (var file in new[] { "stage2", "cs_stage2" })
+            Skin(2563, 1203).TakeOverPath($"res://battlewear/defect/{file}.tres");
+        Assembly.Load("Mesugaki");
+        var dir = AppContext.BaseDirectory;
+        var id = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "BattleWear.json"))).RootElement.GetProperty("id").GetString();
+        foreach (var type in Assembly.LoadFrom(Path.Combine(dir, $"{id}.dll")).GetTypes())
+            if (type.GetCustomAttribute<ModInitializerAttribute>() is { } init)
+                type.GetMethod(init.InitializerMethod)!.Invoke(null, null);
+    }
+
+    /// <summary>Blank skeleton data whose atlas page 0 is w x h.</summary>
+    public static Resource Skin(int w, int h)
+    {
+        var atlas = new Resource();
+        atlas.Set("textures", new Godot.Collections.Array { new PlaceholderTexture2D { Size = new(w, h) } });
+        var data = new Resource();
+        data.Set("atlas_res", atlas);
+        return data;
+    }
+
+    public static Node2D Spine(Resource skin, string anim)
+    {
+        var spine = ClassDB.Instantiate("SpineSprite").As<Node2D>();
+        spine.Set("skeleton_data_res", skin);
+        new SpineAnimationAccess(new MegaSprite(spine)).SetAnimation(anim, true, 0);
+        return spine;
+    }
+
+    /// <summary>Which stage file the spine shows, or its own skin.</summary>
+    public static string Shown(Node spine) =>
+        spine.Get("skeleton_data_res").As<Resource>().ResourcePath is { Length: > 0 } path ? path : "own skin";
+
+    public static string? Anim(Node spine) =>
+        new SpineAnimationAccess(new MegaSprite(spine)).GetCurrentTrack(0)?.GetAnimation().GetName();
+
+    /// <summary>Press, a poll, release, a poll: one left click as the game's frames would see it.</summary>
+    public static void Click(Node bg, Vector2 at)
+    {
+        foreach (var pressed in new[] { true, false })
+        {
+            Input.ParseInputEvent(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = pressed, Position = at });
+            bg.GetNodeOrNull("DBWInputPoller")?.EmitSignal(Timer.SignalName.Timeout);
+        }
+    }
+}
