@@ -170,6 +170,7 @@ namespace MegaCrit.Sts2.Core.Bindings.MegaSpine
     public class MegaSprite(Variant sprite)
     {
         internal readonly GodotObject Node = sprite.AsGodotObject()!;
+        internal GodotObject? Data => Node.Get("skeleton_data_res").AsGodotObject();
     }
 
     public readonly struct SpineAnimationAccess(MegaSprite sprite)
@@ -177,14 +178,17 @@ namespace MegaCrit.Sts2.Core.Bindings.MegaSpine
         public void SetAnimation(string name, bool loop, int track)
         {
             sprite.Node.Set($"track{track}", name);
+            sprite.Node.Set($"track{track}_data", sprite.Data);
             sprite.Node.Set($"track{track}_queued", "");
         }
 
         public void AddAnimation(string name, float delay, bool loop, int track) =>
             sprite.Node.Set($"track{track}_queued", name);
 
+        // Spine builds a new animation state for new skeleton data: a track lasts while its data is shown.
         public MegaTrackEntry? GetCurrentTrack(int track) =>
-            sprite.Node.Get($"track{track}").As<string>() is { } name ? new MegaTrackEntry(name) : null;
+            sprite.Node.Get($"track{track}").As<string>() is { } name
+            && sprite.Node.Get($"track{track}_data").AsGodotObject() == sprite.Data ? new MegaTrackEntry(name) : null;
     }
 
     public class MegaTrackEntry(string animation)
