@@ -25,30 +25,17 @@ public static class Example
     public static void Main()
     {
         LoadMod();
-        var tree = new SceneTree();
-        var run = new NRun();
-        tree.Root.AddChild(run);
-        var wearTimer = run.GlobalUi!.GetNodeOrNull("BattleWearTimer")!;
-
-        // Combat: a regent with 80 max HP beside an enemy.
-        CombatManager.Instance.IsInProgress = true;
-        var regent = new Player(new Regent(), 80);
-        var hero = new NCreature { Name = "Regent", Entity = regent.Creature };
-        var heroSpine = Spine(Skin(4096, 4096), "Idle");
-        hero.AddChild(heroSpine);
-        var room = new NCombatRoom();
-        room.AddChild(hero);
-        room.AddChild(new NCreature { Name = "Enemy", Entity = new Creature { MaxHp = 40, CurrentHp = 40 } });
-        run.AddChild(room);
+        var run = Run();
+        var (regent, hero, heroSpine) = Combat(run, 80, 4096);
         foreach (var hp in new[] { 80, 50, 20 })
         {
             regent.Creature.CurrentHp = hp;
-            wearTimer.EmitSignal(Timer.SignalName.Timeout);
+            Tick(run);
             Console.WriteLine($"> combat, HP {hp}/80: {Shown(heroSpine)}, playing {Anim(heroSpine)}");
         }
         hero.StartDeathAnim(true);
         regent.Creature.CurrentHp = 80;
-        wearTimer.EmitSignal(Timer.SignalName.Timeout);
+        Tick(run);
         Console.WriteLine($"> dying, HP 80/80: {Shown(heroSpine)}");
 
         // Rest site: a defect at 10 of 70 HP.
@@ -57,22 +44,11 @@ public static class Example
         var resterSpine = Spine(Skin(2563, 1203), "idle");
         rester.AddChild(resterSpine);
         run.AddChild(rester);
-        wearTimer.EmitSignal(Timer.SignalName.Timeout);
+        Tick(run);
         Console.WriteLine($"> rest site, HP 10/70: {Shown(resterSpine)}");
 
-        // Regent character select: three touch boxes, each with the skin's own handler.
-        var bg = new NRegentCharacterSelectBg { Size = new(1920, 1080) };
-        var bgSpine = Spine(Skin(4096, 4096), "Idle");
-        bg.AddChild(bgSpine);
-        for (int i = 1; i <= 3; i++)
-        {
-            var box = new Control { Name = $"Touch_Box_0{i}", Position = new(200 * i, 100), Size = new(100, 100) };
-            box.Connect(Control.SignalName.GuiInput, Callable.From(() => Console.WriteLine("> skin touch handler ran")));
-            bg.AddChild(box);
-        }
-        tree.Root.AddChild(bg);
-        var left = Enumerable.Range(1, 3).Sum(i => bg.GetNodeOrNull($"Touch_Box_0{i}")!.GetSignalConnectionList(Control.SignalName.GuiInput).Count);
-        Console.WriteLine($"> regent select: {left} skin handler(s) left");
+        var (bg, bgSpine) = RegentBg(4096);
+        Console.WriteLine($"> regent select: {Handlers(bg)} skin handler(s) left");
         foreach (var at in new Vector2[] { new(1000, 800), new(1000, 800), new(1000, 800), new(250, 150) })
         {
             Click(bg, at);
@@ -86,7 +62,7 @@ public static class Example
         var defectSpine = Spine(Skin(2563, 1203), "animation");
         defectBg.AddChild(defectSpine);
         screen._bgContainer.AddChild(defectBg);
-        tree.Root.AddChild(screen);
+        new SceneTree().Root.AddChild(screen);
         screen.SelectCharacter(new NCharacterSelectButton(), new Defect());
         Click(defectBg, new(1000, 800));
         Console.WriteLine($"> defect select, one click: {Shown(defectSpine)}, playing {Anim(defectSpine)}");
@@ -111,6 +87,50 @@ public static class Example
             if (type.GetCustomAttribute<ModInitializerAttribute>() is { } init)
                 type.GetMethod(init.InitializerMethod)!.Invoke(null, null);
     }
+
+    public static NRun Run()
+    {
+        var run = new NRun();
+        new SceneTree().Root.AddChild(run);
+        return run;
+    }
+
+    /// <summary>Fires the mod's wear timer, as the engine does every 0.1 s.</summary>
+    public static void Tick(NRun run) => run.GlobalUi!.GetNodeOrNull("BattleWearTimer")!.EmitSignal(Timer.SignalName.Timeout);
+
+    /// <summary>A combat in the run: a regent player whose skin has pages of page x page, and an enemy.</summary>
+    public static (Player, NCreature, Node2D) Combat(NRun run, int maxHp, int page)
+    {
+        CombatManager.Instance.IsInProgress = true;
+        var player = new Player(new Regent(), maxHp);
+        var hero = new NCreature { Name = "Regent", Entity = player.Creature };
+        var spine = Spine(Skin(page, page), "Idle");
+        hero.AddChild(spine);
+        var room = new NCombatRoom();
+        room.AddChild(hero);
+        room.AddChild(new NCreature { Name = "Enemy", Entity = new Creature { MaxHp = 40, CurrentHp = 40 } });
+        run.AddChild(room);
+        return (player, hero, spine);
+    }
+
+    /// <summary>The regent's character-select bg: three touch boxes, each with the skin's own handler.</summary>
+    public static (NRegentCharacterSelectBg, Node2D) RegentBg(int page)
+    {
+        var bg = new NRegentCharacterSelectBg { Size = new(1920, 1080) };
+        var spine = Spine(Skin(page, page), "Idle");
+        bg.AddChild(spine);
+        for (int i = 1; i <= 3; i++)
+        {
+            var box = new Control { Name = $"Touch_Box_0{i}", Position = new(200 * i, 100), Size = new(100, 100) };
+            box.Connect(Control.SignalName.GuiInput, Callable.From(() => Console.WriteLine("> skin touch handler ran")));
+            bg.AddChild(box);
+        }
+        new SceneTree().Root.AddChild(bg);
+        return (bg, spine);
+    }
+
+    public static int Handlers(Node bg) => Enumerable.Range(1, 3)
+        .Sum(i => bg.GetNodeOrNull($"Touch_Box_0{i}")!.GetSignalConnectionList(Control.SignalName.GuiInput).Count);
 
     /// <summary>Blank skeleton data whose atlas page 0 is w x h.</summary>
     public static Resource Skin(int w, int h)
@@ -140,10 +160,14 @@ public static class Example
     /// <summary>Press, a poll, release, a poll: one left click as the game's frames would see it.</summary>
     public static void Click(Node bg, Vector2 at)
     {
-        foreach (var pressed in new[] { true, false })
-        {
-            Input.ParseInputEvent(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = pressed, Position = at });
-            bg.GetNodeOrNull("DBWInputPoller")?.EmitSignal(Timer.SignalName.Timeout);
-        }
+        Press(bg, at, true);
+        Press(bg, at, false);
+    }
+
+    /// <summary>The left button's state at a point, then one poll of the mod's input poller.</summary>
+    public static void Press(Node bg, Vector2 at, bool pressed)
+    {
+        Input.ParseInputEvent(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = pressed, Position = at });
+        bg.GetNodeOrNull("DBWInputPoller")!.EmitSignal(Timer.SignalName.Timeout);
     }
 }
