@@ -25,8 +25,7 @@ public static class Example
     public static void Main()
     {
         LoadMod();
-        var run = Run();
-        var (regent, hero, heroSpine) = Combat(run, 80, 4096);
+        var (regent, hero, heroSpine, run) = Combat(80, 4096);
         foreach (var hp in new[] { 80, 50, 20 })
         {
             regent.Creature.CurrentHp = hp;
@@ -38,12 +37,7 @@ public static class Example
         Tick(run);
         Console.WriteLine($"> dying, HP 80/80: {Shown(heroSpine)}");
 
-        // Rest site: a defect at 10 of 70 HP.
-        var defect = new Player(new Defect(), 70) { Creature = { CurrentHp = 10 } };
-        var rester = new NRestSiteCharacter { Player = defect };
-        var resterSpine = Spine(Skin(2563, 1203), "idle");
-        rester.AddChild(resterSpine);
-        run.AddChild(rester);
+        var (_, resterSpine) = RestSite(run, 10);
         Tick(run);
         Console.WriteLine($"> rest site, HP 10/70: {Shown(resterSpine)}");
 
@@ -55,14 +49,7 @@ public static class Example
             Console.WriteLine($"> click at {at}: {Shown(bgSpine)}, playing {Anim(bgSpine)}");
         }
 
-        // Defect character select.
-        var screen = new NCharacterSelectScreen { _bgContainer = new Control() };
-        screen.AddChild(screen._bgContainer);
-        var defectBg = new Control { Name = "DEFECT_bg", Size = new(1920, 1080) };
-        var defectSpine = Spine(Skin(2563, 1203), "animation");
-        defectBg.AddChild(defectSpine);
-        screen._bgContainer.AddChild(defectBg);
-        new SceneTree().Root.AddChild(screen);
+        var (screen, defectBg, defectSpine) = SelectScreen();
         screen.SelectCharacter(new NCharacterSelectButton(), new Defect());
         Click(defectBg, new(1000, 800));
         Console.WriteLine($"> defect select, one click: {Shown(defectSpine)}, playing {Anim(defectSpine)}");
@@ -72,8 +59,8 @@ public static class Example
         Console.WriteLine($"> Mesugaki touch hook called twice, touches counted: {GlobalTouchHook.Touches}");
     }
 
-    /// <summary>Registers the stage files as blank placeholders (the art is not in the repository),
-    /// loads the other skin mod, then reads the manifest and initializes the mod as the game does.</summary>
+    /// <summary>Blank placeholder stage files (the art is not in the repository) and the other
+    /// skin mod, then the mod, loaded by its manifest as the game does.</summary>
     public static void LoadMod()
     {
         foreach (var file in new[] { "stage2", "stage3", "cs_stage2", "cs_stage3" })
@@ -88,19 +75,13 @@ public static class Example
                 type.GetMethod(init.InitializerMethod)!.Invoke(null, null);
     }
 
-    public static NRun Run()
+    public static void Tick(NRun run) => run.GlobalUi!.GetNodeOrNull("BattleWearTimer")!.EmitSignal(Timer.SignalName.Timeout);
+
+    /// <summary>A run in its own tree, in combat: a regent whose skin has pages of page x page, and an enemy.</summary>
+    public static (Player, NCreature, Node2D, NRun) Combat(int maxHp, int page)
     {
         var run = new NRun();
         new SceneTree().Root.AddChild(run);
-        return run;
-    }
-
-    /// <summary>Fires the mod's wear timer, as the engine does every 0.1 s.</summary>
-    public static void Tick(NRun run) => run.GlobalUi!.GetNodeOrNull("BattleWearTimer")!.EmitSignal(Timer.SignalName.Timeout);
-
-    /// <summary>A combat in the run: a regent player whose skin has pages of page x page, and an enemy.</summary>
-    public static (Player, NCreature, Node2D) Combat(NRun run, int maxHp, int page)
-    {
         CombatManager.Instance.IsInProgress = true;
         var player = new Player(new Regent(), maxHp);
         var hero = new NCreature { Name = "Regent", Entity = player.Creature };
@@ -110,7 +91,29 @@ public static class Example
         room.AddChild(hero);
         room.AddChild(new NCreature { Name = "Enemy", Entity = new Creature { MaxHp = 40, CurrentHp = 40 } });
         run.AddChild(room);
-        return (player, hero, spine);
+        return (player, hero, spine, run);
+    }
+
+    public static (NRestSiteCharacter, Node2D) RestSite(NRun run, int hp)
+    {
+        var rester = new NRestSiteCharacter { Player = new Player(new Defect(), 70) { Creature = { CurrentHp = hp } } };
+        var spine = Spine(Skin(2563, 1203), "idle");
+        rester.AddChild(spine);
+        run.AddChild(rester);
+        return (rester, spine);
+    }
+
+    public static (NCharacterSelectScreen, Control, Node2D) SelectScreen()
+    {
+        var screen = new NCharacterSelectScreen { _bgContainer = new Control() };
+        screen.AddChild(screen._bgContainer);
+        var defectBg = new Control { Name = "DEFECT_bg", Size = new(1920, 1080) };
+        var spine = Spine(Skin(2563, 1203), "animation");
+        defectBg.AddChild(spine);
+        screen._bgContainer.AddChild(new Control { Name = "REGENT_bg" });
+        screen._bgContainer.AddChild(defectBg);
+        new SceneTree().Root.AddChild(screen);
+        return (screen, defectBg, spine);
     }
 
     /// <summary>The regent's character-select bg: three touch boxes, each with the skin's own handler.</summary>
@@ -164,7 +167,6 @@ public static class Example
         Press(bg, at, false);
     }
 
-    /// <summary>The left button's state at a point, then one poll of the mod's input poller.</summary>
     public static void Press(Node bg, Vector2 at, bool pressed)
     {
         Input.ParseInputEvent(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = pressed, Position = at });

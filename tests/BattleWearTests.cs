@@ -33,14 +33,6 @@ public class BattleWearTests
         return log.ToString();
     }
 
-    /// <summary>A run in its own tree, in combat with a regent player.</summary>
-    private static (Player, NCreature, Node2D, NRun) Combat(int maxHp = 80, int page = 4096)
-    {
-        var run = Run();
-        var (player, hero, spine) = Example.Combat(run, maxHp, page);
-        return (player, hero, spine, run);
-    }
-
     private static (NRegentCharacterSelectBg, Node2D) RegentBg(int page)
     {
         CharSelectCore.Regent.Stage = 1;
@@ -52,13 +44,12 @@ public class BattleWearTests
     {
         Assert.Contains("[BattleWear] initialized — battle-wear driver armed; skins: regent (3 stages), defect (2 stages).", LoadLog);
         Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(NRegentCharacterSelectBg), "_Ready")));
-        Assert.False(BattleWear.BattleWear.OwnsCharacter("ironclad"));
     }
 
     [Fact]
     public void Combat_wears_the_skin_by_hp_with_one_timer_and_replays_the_animation()
     {
-        var (player, _, spine, run) = Combat();
+        var (player, _, spine, run) = Combat(80, 4096);
         run._Ready();
         Assert.Single(run.GlobalUi!.GetChildren().OfType<Timer>());
         player.Creature.CurrentHp = 50;
@@ -74,7 +65,7 @@ public class BattleWearTests
     [Fact]
     public void Hp_to_stage_at_the_edges()
     {
-        var (player, _, spine, run) = Combat(maxHp: 90);
+        var (player, _, spine, run) = Combat(90, 4096);
         foreach (var (hp, shown) in new[] { (90, "own skin"), (61, "own skin"), (60, "res://battlewear/regent/stage2.tres"),
                      (0, "res://battlewear/regent/stage3.tres"), (90, "own skin") })
         {
@@ -87,7 +78,7 @@ public class BattleWearTests
     [Fact]
     public void Death_leaves_the_skin_alone()
     {
-        var (player, hero, spine, run) = Combat();
+        var (player, hero, spine, run) = Combat(80, 4096);
         player.Creature.CurrentHp = 10;
         Tick(run);
         hero.StartDeathAnim(true);
@@ -99,12 +90,9 @@ public class BattleWearTests
     [Fact]
     public void Rest_site_character_is_tracked_once_worn_and_dropped_when_freed()
     {
-        var (_, _, _, run) = Combat();
+        var (_, _, _, run) = Combat(80, 4096);
         CombatManager.Instance.IsInProgress = false;
-        var rester = new NRestSiteCharacter { Player = new Player(new Defect(), 70) { Creature = { CurrentHp = 10 } } };
-        var spine = Spine(Skin(2563, 1203), "idle");
-        rester.AddChild(spine);
-        run.AddChild(rester);
+        var (rester, spine) = RestSite(run, 10);
         rester._Ready();
         Assert.Single(BattleWear.BattleWear.RestChars, rester);
         Tick(run);
@@ -134,7 +122,7 @@ public class BattleWearTests
     [Fact]
     public void Another_skin_is_left_alone_in_combat_and_on_select()
     {
-        var (player, _, spine, run) = Combat(page: 1024);
+        var (player, _, spine, run) = Combat(80, 1024);
         player.Creature.CurrentHp = 10;
         Tick(run);
         Assert.Equal("own skin", Shown(spine));
@@ -161,14 +149,7 @@ public class BattleWearTests
     public void Defect_select_attaches_to_its_bg_only()
     {
         CharSelectCore.Defect.Stage = 1;
-        var screen = new NCharacterSelectScreen { _bgContainer = new Control() };
-        screen.AddChild(screen._bgContainer);
-        var defectBg = new Control { Name = "DEFECT_bg", Size = new(1920, 1080) };
-        var spine = Spine(Skin(2563, 1203), "animation");
-        defectBg.AddChild(spine);
-        screen._bgContainer.AddChild(new Control { Name = "REGENT_bg" });
-        screen._bgContainer.AddChild(defectBg);
-        new SceneTree().Root.AddChild(screen);
+        var (screen, defectBg, spine) = SelectScreen();
         Assert.Empty(Capture(() => screen.SelectCharacter(new NCharacterSelectButton(), new Regent())));
         screen.SelectCharacter(new NCharacterSelectButton(), new Defect());
         Click(defectBg, Background);

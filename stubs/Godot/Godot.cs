@@ -1,6 +1,5 @@
-// Stand-in for the Godot 4 engine's C# API (GodotSharp). The real package needs the native
-// engine, which can't run here. Only the members that BattleWear, example/ and tests/ call,
-// each doing its plain work: a node tree, a property bag, signals, a mouse and resources.
+// Stand-in for the Godot 4 engine's C# API (GodotSharp), whose real package needs the native
+// engine. Only the members that BattleWear, example/ and tests/ call, doing their plain work.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +29,6 @@ namespace Godot
         public static Callable From(Action action) => new(action);
     }
 
-    /// <summary>A boxed engine value; disposing it releases nothing here.</summary>
     public readonly struct Variant : IDisposable
     {
         public enum Type { Nil, String, Object, Callable, Array }
@@ -57,7 +55,7 @@ namespace Godot
     public class GodotObject
     {
         private readonly Dictionary<string, Variant> _properties = new();
-        private readonly Dictionary<StringName, List<Callable>> _signals = new();
+        private readonly List<(StringName Signal, Callable Callable)> _connections = new();
         internal string? ClassName;
         private bool _freed;
 
@@ -67,24 +65,18 @@ namespace Godot
         public void Free() => _freed = true;
         public static bool IsInstanceValid(GodotObject? o) => o is { _freed: false };
 
-        public void Connect(StringName signal, Callable callable)
-        {
-            if (!_signals.TryGetValue(signal, out var list)) _signals[signal] = list = new();
-            list.Add(callable);
-        }
+        public void Connect(StringName signal, Callable callable) => _connections.Add((signal, callable));
+        public void Disconnect(StringName signal, Callable callable) => _connections.Remove((signal, callable));
 
-        public void Disconnect(StringName signal, Callable callable)
-        {
-            _signals.GetValueOrDefault(signal)?.Remove(callable);
-        }
+        private Callable[] ConnectedTo(StringName signal) =>
+            _connections.Where(c => c.Signal == signal).Select(c => c.Callable).ToArray();
 
         public List<Collections.Dictionary> GetSignalConnectionList(StringName signal) =>
-            _signals.GetValueOrDefault(signal)?.Select(c => new Collections.Dictionary { ["callable"] = c }).ToList() ?? new();
+            ConnectedTo(signal).Select(c => new Collections.Dictionary { ["callable"] = c }).ToList();
 
         public void EmitSignal(StringName signal)
         {
-            foreach (var c in _signals.GetValueOrDefault(signal)?.ToArray() ?? System.Array.Empty<Callable>())
-                c.Delegate.DynamicInvoke();
+            foreach (var c in ConnectedTo(signal)) c.Delegate.DynamicInvoke();
         }
     }
 
@@ -190,7 +182,7 @@ namespace Godot
         }
     }
 
-    /// <summary>Fires only when the host emits <see cref="SignalName.Timeout"/>; no clock runs here.</summary>
+    // No clock runs here: the host emits Timeout itself.
     public class Timer : Node
     {
         public class SignalName { public static readonly StringName Timeout = "timeout"; }
@@ -225,19 +217,15 @@ namespace Godot
 
     public class Texture2D : Resource
     {
-        private protected Vector2 TextureSize;
-        public int GetWidth() => (int)TextureSize.X;
-        public int GetHeight() => (int)TextureSize.Y;
+        public Vector2 Size { get; set; }
+        public int GetWidth() => (int)Size.X;
+        public int GetHeight() => (int)Size.Y;
     }
 
-    public class PlaceholderTexture2D : Texture2D
-    {
-        public Vector2 Size { get => TextureSize; set => TextureSize = value; }
-    }
+    public class PlaceholderTexture2D : Texture2D { }
 
     public static class ClassDB
     {
-        /// <summary>Only plain nodes of a named class (e.g. SpineSprite) are made here.</summary>
         public static Variant Instantiate(string className) => new Node2D { ClassName = className };
     }
 

@@ -1,7 +1,6 @@
-// Stand-in for the card game that hosts BattleWear (assembly sts2, namespaces MegaCrit.Sts2.*).
-// The game can't run here; this holds only the types and members that BattleWear, example/
-// and tests/ call, each doing its plain work. The methods the mod patches are not inlined,
-// so a caller compiled before patching still goes through the patch.
+// Stand-in for the card game that hosts BattleWear (assembly sts2): only the members that
+// BattleWear, example/ and tests/ call, doing their plain work. What the mod patches is not
+// inlined, so a caller compiled before patching still goes through the patch.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +48,6 @@ namespace MegaCrit.Sts2.Core.Nodes.Combat
     {
         public Creature? Entity { get; set; }
 
-        /// <summary>Returns the animation's length; no animation runs in this stand-in.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float StartDeathAnim(bool shouldRemove) => 0f;
     }
@@ -156,8 +154,6 @@ namespace MegaCrit.Sts2.Core.Logging
 
 namespace MegaCrit.Sts2.Core.Modding
 {
-    /// <summary>Marks the class whose named static method the game's mod loader calls.</summary>
-    [AttributeUsage(AttributeTargets.Class)]
     public class ModInitializerAttribute(string initializerMethod) : Attribute
     {
         public string InitializerMethod { get; } = initializerMethod;
