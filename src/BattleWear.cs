@@ -596,12 +596,12 @@ public static class ModEntry
         if (_hookNeutralized) return;
         try
         {
-            var meso = AppDomain.CurrentDomain.GetAssemblies()
+            var mesugaki = AppDomain.CurrentDomain.GetAssemblies()
                 .FirstOrDefault(a => a.GetName().Name == "Mesugaki");
             // The flag is left unset here, so each later Regent char-select ready checks again for
             // the other mod's assembly.
-            if (meso == null) return; // not loaded yet — retry next pass
-            var hookType = meso.GetType("Mesugaki.Core.GlobalTouchHook");
+            if (mesugaki == null) return; // not loaded yet — retry next pass
+            var hookType = mesugaki.GetType("Mesugaki.Core.GlobalTouchHook");
             if (hookType == null)
             {
                 // From this point the flag is set on every path, including the catch below, so
