@@ -362,8 +362,7 @@ internal static class CharSelectCore
             if (box == null) continue;
             foreach (var signalName in new[] { Control.SignalName.GuiInput, Control.SignalName.MouseExited })
             {
-                var connections = box.GetSignalConnectionList(signalName);
-                foreach (var conn in connections)
+                foreach (var conn in box.GetSignalConnectionList(signalName))
                 {
                     try
                     {
@@ -578,8 +577,7 @@ public static class ModEntry
     {
         try
         {
-            var harmony = new Harmony(ModId);
-            harmony.PatchAll(Assembly.GetExecutingAssembly());
+            new Harmony(ModId).PatchAll(Assembly.GetExecutingAssembly());
             Log.Info($"[{ModId}] initialized — battle-wear driver armed; skins: {BattleWear.DescribeSkins()}.");
         }
         catch (Exception e)
